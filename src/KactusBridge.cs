@@ -44,6 +44,7 @@ namespace KactusBridge
             /// channel is current.
             /// </summary>
             IKactusService com;
+            ServiceWrapper<IKactusService> cf;
 
             object g_data_in;
             object g_data_out;
@@ -666,13 +667,18 @@ namespace KactusBridge
             /// <summary>
             /// The two values are kept so InicializaServer can build the same channel again. This
             /// method must run before any other call, because every call uses the channel created
-            /// here.
+            /// here. The channel it replaces is aborted with its factory, so a reconnect or a second
+            /// call releases the previous connection.
             /// </summary>
             public void Set_Appserver(string valueA, string valueB)
             {
                 g_valueA = valueA;
                 g_valueB = valueB;
-                var cf = new ServiceWrapper<IKactusService>(valueA, valueB);
+                if (cf != null)
+                {
+                    cf.Factory.Abort();
+                }
+                cf = new ServiceWrapper<IKactusService>(valueA, valueB);
                 com = cf.Channel;
             }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Net.NetworkInformation;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -193,6 +194,15 @@ public class KactusClientTests : IDisposable
         other.Set_Appserver(Endpoint, Address);
         var e = Assert.Throws<COMException>(() => other.GenerarRMT(new object[0]));
         Assert.Contains("There is no login on this session", e.Message);
+    }
+
+    [Fact]
+    public void Set_Appserver_AgainReleasesThePreviousConnection()
+    {
+        client.Set_Appserver(Endpoint, Address);
+        client.Set_Appserver(Endpoint, Address);
+        var connections = IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections();
+        Assert.Single(connections, c => c.RemoteEndPoint.Port == new Uri(Address).Port && c.State == TcpState.Established);
     }
 
     [Fact]

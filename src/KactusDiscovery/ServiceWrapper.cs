@@ -17,14 +17,15 @@ namespace KactusDiscovery
     public class ServiceWrapper<T>
     {
         public T Channel;
+        public ChannelFactory<T> Factory;
 
         public ServiceWrapper(string endpointConfigurationName, string remoteAddress)
         {
-            var factory = new ChannelFactory<T>(endpointConfigurationName, new EndpointAddress(remoteAddress));
-            KnownTypesSerializerBehavior.ApplyTo(factory.Endpoint.Contract);
+            Factory = new ChannelFactory<T>(endpointConfigurationName, new EndpointAddress(remoteAddress));
+            KnownTypesSerializerBehavior.ApplyTo(Factory.Endpoint.Contract);
             try
             {
-                Channel = factory.CreateChannel();
+                Channel = Factory.CreateChannel();
             }
             catch (SocketException e)
             {
