@@ -13,7 +13,7 @@ namespace KactusBridge
     [ComVisible(true), Guid("E7FDD470-61E6-4776-B324-FA027FEF2A5F")]
     public interface IKactusClient
     {
-            void Set_Appserver(string valueA, string valueB);
+            void Set_Appserver(string endpointName, string address);
             int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
 
             int Generic(object pDataIN, out object pDataOUT);
@@ -50,8 +50,8 @@ namespace KactusBridge
             object g_data_out;
             string g_Txterror;
 
-            string g_valueA;
-            string g_valueB;
+            string g_endpointName;
+            string g_address;
            
             /// <summary>
             /// This text is shown to the COM client when the link has dropped or timed out and the
@@ -670,15 +670,15 @@ namespace KactusBridge
             /// here. The channel it replaces is aborted with its factory, so a reconnect or a second
             /// call releases the previous connection.
             /// </summary>
-            public void Set_Appserver(string valueA, string valueB)
+            public void Set_Appserver(string endpointName, string address)
             {
-                g_valueA = valueA;
-                g_valueB = valueB;
+                g_endpointName = endpointName;
+                g_address = address;
                 if (cf != null)
                 {
                     cf.Factory.Abort();
                 }
-                cf = new ServiceWrapper<IKactusService>(valueA, valueB);
+                cf = new ServiceWrapper<IKactusService>(endpointName, address);
                 com = cf.Channel;
             }
 
@@ -691,7 +691,7 @@ namespace KactusBridge
             /// </summary>
             private void InicializaServer()
             {
-                Set_Appserver(g_valueA, g_valueB);
+                Set_Appserver(g_endpointName, g_address);
                 // A result of 1 is taken as a refused login and raised to the COM caller with the
                 // server's error text. ProgramLogin turns communication and timeout errors into a
                 // result of 0, so those do not throw here, and the retried call then meets the
