@@ -63,15 +63,13 @@ namespace KactusBridge
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
             object d1;
-            object Devolver;
             try
             {
                 d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM caller receives a Null variant.
                 if (d1 == null)
                 {
-                    Devolver = System.DBNull.Value;
-                    return Devolver;
+                    return System.DBNull.Value;
                 }
                 else
                 {
@@ -89,8 +87,7 @@ namespace KactusBridge
                 d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (d1 == null)
                 {
-                    Devolver = System.DBNull.Value;
-                    return Devolver;
+                    return System.DBNull.Value;
                 }
                 else
                 {
@@ -104,8 +101,7 @@ namespace KactusBridge
                 d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (d1 == null)
                 {
-                    Devolver = System.DBNull.Value;
-                    return Devolver;
+                    return System.DBNull.Value;
                 }
                 else
                 {
@@ -378,7 +374,7 @@ namespace KactusBridge
             catch (CommunicationException ce)
             {
                
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = ce.Message;
                 return 0;
 
@@ -386,7 +382,7 @@ namespace KactusBridge
 
             catch (TimeoutException te)
             {
-                p_data_out = (Object)0;
+                p_data_out = 0;
                 p_txtError = te.Message;
                 return 0;
             }
@@ -548,8 +544,7 @@ namespace KactusBridge
                 try
                 {
                        object[] pDataInC = (object[])pDataIN;
-                       int d1 = com.GenerarRMT(pDataInC);
-                       return d1;
+                       return com.GenerarRMT(pDataInC);
                 }
                 catch (FaultException fa)
                 {
@@ -608,15 +603,6 @@ namespace KactusBridge
                 int d1;
                 object[] Data1;
 
-                object[] pDataInC1;
-                int d2;
-                object[] Data2;
-
-
-                object[] pDataInC2;
-                int d3;
-                object[] Data3;
-
                 try
                 {
 
@@ -636,10 +622,10 @@ namespace KactusBridge
                 {
                     InicializaServer();
 
-                    pDataInC1 = (object[])pDataIN;
-                    d2 = com.EjecutarSQL(pDataInC1, out Data2, out pStError);
-                    pDataOUT = Data2;
-                    return d2;
+                    pDataInC = (object[])pDataIN;
+                    d1 = com.EjecutarSQL(pDataInC, out Data1, out pStError);
+                    pDataOUT = Data1;
+                    return d1;
 
                 }
 
@@ -647,10 +633,10 @@ namespace KactusBridge
                 {
                     InicializaServer();
 
-                    pDataInC2 = (object[])pDataIN;
-                    d3 = com.EjecutarSQL(pDataInC2, out Data3, out pStError);
-                    pDataOUT = Data3;
-                    return d3;
+                    pDataInC = (object[])pDataIN;
+                    d1 = com.EjecutarSQL(pDataInC, out Data1, out pStError);
+                    pDataOUT = Data1;
+                    return d1;
                 }
                 catch (Exception e)
                 {
