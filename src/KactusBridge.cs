@@ -62,18 +62,18 @@ namespace KactusBridge
 
         public object AS_ApplyUpdates(string ProviderName, object Delta, int MaxErrors, out int ErrorCount, ref object OwnerData)
         {
-            object d1;
+            object result;
             try
             {
-                d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM caller receives a Null variant.
-                if (d1 == null)
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return d1;
+                    return result;
                 }
             }
             catch (FaultException fa)
@@ -84,28 +84,28 @@ namespace KactusBridge
             catch (CommunicationException)
             {
                 InicializaServer();
-                d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (d1 == null)
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return d1;
+                    return result;
                 }
 
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                d1 = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (d1 == null)
+                result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                if (result == null)
                 {
                     return System.DBNull.Value;
                 }
                 else
                 {
-                    return d1;
+                    return result;
                 }
             }
             catch (Exception e)
@@ -141,14 +141,14 @@ namespace KactusBridge
                 pDataIn[0] = Params;
             }
 
-            object d1;
+            object result;
             try
             {
-                d1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 // After a successful call, Params is always handed back to the caller as an empty
                 // string, not as what the server returned.
                 Params = "";
-                return d1;
+                return result;
             }
             catch (FaultException fa)
             {
@@ -158,18 +158,18 @@ namespace KactusBridge
             {
                  InicializaServer();
 
-                d1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 Params = "";
-                return d1;
+                return result;
             }
 
             catch (TimeoutException)
             {
                InicializaServer();
 
-                d1 = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
+                result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref pDataIn, ref OwnerData);
                 Params = "";
-                return d1;
+                return result;
             }
             catch (Exception e)
             {
@@ -361,9 +361,9 @@ namespace KactusBridge
                 object[] pDataIn = (object[])p_data_in;
                 object[] pDataOut;
 
-                int d1 = com.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
+                int result = com.ProgramLogin(pDataIn, out pDataOut, out p_txtError);
                 p_data_out = pDataOut;
-                return d1;
+                return result;
 
             }
             catch (FaultException fa)
@@ -412,10 +412,10 @@ namespace KactusBridge
                 try
                {
 
-                    object[] d2;
-                    int d1 = com.Generic(pDataIn, out d2);
-                    pDataOUT = d2;
-                    return d1;
+                    object[] pDataOut;
+                    int result = com.Generic(pDataIn, out pDataOut);
+                    pDataOUT = pDataOut;
+                    return result;
                }
 
                 catch (FaultException fa)
@@ -600,16 +600,16 @@ namespace KactusBridge
             public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
             {
                 object[] pDataInC;
-                int d1;
-                object[] Data1;
+                int result;
+                object[] pDataOUTC;
 
                 try
                 {
 
                     pDataInC = (object[])pDataIN;
-                    d1 = com.EjecutarSQL(pDataInC, out Data1, out pStError);
-                    pDataOUT = Data1;
-                    return d1;
+                    result = com.EjecutarSQL(pDataInC, out pDataOUTC, out pStError);
+                    pDataOUT = pDataOUTC;
+                    return result;
                 }
 
 
@@ -623,9 +623,9 @@ namespace KactusBridge
                     InicializaServer();
 
                     pDataInC = (object[])pDataIN;
-                    d1 = com.EjecutarSQL(pDataInC, out Data1, out pStError);
-                    pDataOUT = Data1;
-                    return d1;
+                    result = com.EjecutarSQL(pDataInC, out pDataOUTC, out pStError);
+                    pDataOUT = pDataOUTC;
+                    return result;
 
                 }
 
@@ -634,9 +634,9 @@ namespace KactusBridge
                     InicializaServer();
 
                     pDataInC = (object[])pDataIN;
-                    d1 = com.EjecutarSQL(pDataInC, out Data1, out pStError);
-                    pDataOUT = Data1;
-                    return d1;
+                    result = com.EjecutarSQL(pDataInC, out pDataOUTC, out pStError);
+                    pDataOUT = pDataOUTC;
+                    return result;
                 }
                 catch (Exception e)
                 {
